@@ -310,9 +310,9 @@ namespace SpecificComponents
                 // Tells the tracker plugin which player this device belongs to, so that it still
                 // knows the player after a disconnect.
                 TrackerPlugin trackerPlugin = TrackerPluginDLLInstancePool.getInstance(trackerPluginIdentifier);
-                PlayerInfoForDevice playerInfoForDevice = new PlayerInfoForDevice();
-                playerInfoForDevice.playerIndex = playerIndex;
-                trackerPlugin.updatePlayerInfoForDevice(deviceSetting.deviceId, playerInfoForDevice);
+                PlayerInfoForDevice reconnectedPlayerInfoForDevice = new PlayerInfoForDevice();
+                reconnectedPlayerInfoForDevice.playerIndex = playerIndex;
+                trackerPlugin.updatePlayerInfoForDevice(deviceSetting.deviceId, reconnectedPlayerInfoForDevice);
 
                 // Reloads the slot's connector plugin so it is initialized again for the
                 // reconnected device.

@@ -1,4 +1,5 @@
 using Newtonsoft.Json;
+using SharedGenericComponents;
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -79,7 +80,13 @@ namespace SpecificComponents
 
             // The file name depends on the product version with its dots replaced by underscores,
             // so each release fetches its own tip file.
-            Uri uri = new Uri("https://tips.example/projects/lightgun/tip"+Application.ProductVersion.Replace(".","_")+".txt");
+            // The address is a setting, seeded on the first run, so it can point at another server.
+            IniFile settings = IniSettings.getInstance();
+            if (!settings.KeyExists("tipOfTheDayUrl", "tipOfTheDay"))
+            {
+                settings.Write("tipOfTheDayUrl", "https://tips.example/projects/lightgun/", "tipOfTheDay");
+            }
+            Uri uri = new Uri(settings.Read("tipOfTheDayUrl", "tipOfTheDay") + "tip"+Application.ProductVersion.Replace(".","_")+".txt");
             client.DownloadStringAsync(uri);
         }
 

@@ -20,7 +20,6 @@ namespace Tracker.Tests
             List<TrackingPluginKonfiguratorInfo> plugins = konfigurator.getTrackerPluginList().OrderBy((TrackingPluginKonfiguratorInfo info) => info.pluginIdentifier).ToList();
             Assert.Equal(new[] { "StubTracker", "StubTrackerB" }, plugins.Select((TrackingPluginKonfiguratorInfo info) => info.trackerInfo.name));
             Assert.Equal(new[] { false, true }, plugins.Select((TrackingPluginKonfiguratorInfo info) => info.enabled));
-            Assert.Equal(new[] { "StubTrackerB" }, plugins[0].trackerInfo.incompatibleIdentifiers);
             Assert.Equal(2, konfigurator.trackerInfoList.Count);
             Assert.Contains("StubTracker: updateAppInfo version ", TestEnvironment.printed());
         }

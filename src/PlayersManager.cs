@@ -265,12 +265,12 @@ namespace SpecificComponents
         }
 
         /// <summary>
-        /// Returns the highest player index, for example 2 for keys {0, 1, 2}, and 0 for an empty
-        /// list. The post-increment in the return does not change the returned value.
+        /// Returns the highest player index plus one, for example 3 for keys {0, 1, 2}, and 0 for
+        /// an empty list.
         /// </summary>
         private int getPseudoPlayerCount()
         {
-            int result = 0;
+            int result = -1;
 
             foreach (KeyValuePair<int, Player> entry in playersList)
             {
@@ -280,7 +280,7 @@ namespace SpecificComponents
                 }
             }
 
-            return result++;
+            return result + 1;
         }
 
         /// <summary>
@@ -496,16 +496,23 @@ namespace SpecificComponents
                     trackerPluginForPlayerA.updatePlayerInfoForDevice(targetDeviceSetting.deviceId, playerInfoForDeviceA);
                 }
 
-                //Take device from player before and give it to player after in player list
-                playersList[playerIndex + 1].applyDeviceToPlayer(
-                    currentDeviceSetting,
-                    currentTrackerPluginIdentifier
-                );
+                if (currentDeviceSetting == null)
+                {
+                    playersList[playerIndex + 1].diconnectDevice();
+                }
+                else
+                {
+                    //Take device from player before and give it to player after in player list
+                    playersList[playerIndex + 1].applyDeviceToPlayer(
+                        currentDeviceSetting,
+                        currentTrackerPluginIdentifier
+                    );
 
-                PlayerInfoForDevice playerInfoForDeviceB = new PlayerInfoForDevice();
-                playerInfoForDeviceB.playerIndex = playerIndex + 1;
-                TrackerPlugin trackerPluginForPlayerB = TrackerPluginDLLInstancePool.getInstance(playersList[playerIndex + 1].trackerPluginIdentifier);
-                trackerPluginForPlayerB.updatePlayerInfoForDevice(currentDeviceSetting.deviceId, playerInfoForDeviceB);
+                    PlayerInfoForDevice playerInfoForDeviceB = new PlayerInfoForDevice();
+                    playerInfoForDeviceB.playerIndex = playerIndex + 1;
+                    TrackerPlugin trackerPluginForPlayerB = TrackerPluginDLLInstancePool.getInstance(playersList[playerIndex + 1].trackerPluginIdentifier);
+                    trackerPluginForPlayerB.updatePlayerInfoForDevice(currentDeviceSetting.deviceId, playerInfoForDeviceB);
+                }
 
 
                 setConnectorPluginWrapperForPlayer(playerIndex, playersList[playerIndex].actualPlayerSetting.selectedConnectorPlugin);
@@ -565,16 +572,23 @@ namespace SpecificComponents
                     trackerPluginForPlayerA.updatePlayerInfoForDevice(targetDeviceSetting.deviceId, playerInfoForDeviceA);
                 }
 
-                //Take device from player after and give it to first player in list
-                playersList[playerIndex - 1].applyDeviceToPlayer(
-                    currentDeviceSetting,
-                    currentTrackerPluginIdentifier
-                );
+                if (currentDeviceSetting == null)
+                {
+                    playersList[playerIndex - 1].diconnectDevice();
+                }
+                else
+                {
+                    //Take device from player after and give it to first player in list
+                    playersList[playerIndex - 1].applyDeviceToPlayer(
+                        currentDeviceSetting,
+                        currentTrackerPluginIdentifier
+                    );
 
-                PlayerInfoForDevice playerInfoForDeviceB = new PlayerInfoForDevice();
-                playerInfoForDeviceB.playerIndex = playerIndex - 1;
-                TrackerPlugin trackerPluginForPlayerB = TrackerPluginDLLInstancePool.getInstance(playersList[playerIndex - 1].trackerPluginIdentifier);
-                trackerPluginForPlayerB.updatePlayerInfoForDevice(currentDeviceSetting.deviceId, playerInfoForDeviceB);
+                    PlayerInfoForDevice playerInfoForDeviceB = new PlayerInfoForDevice();
+                    playerInfoForDeviceB.playerIndex = playerIndex - 1;
+                    TrackerPlugin trackerPluginForPlayerB = TrackerPluginDLLInstancePool.getInstance(playersList[playerIndex - 1].trackerPluginIdentifier);
+                    trackerPluginForPlayerB.updatePlayerInfoForDevice(currentDeviceSetting.deviceId, playerInfoForDeviceB);
+                }
 
 
                 setConnectorPluginWrapperForPlayer(playerIndex, playersList[playerIndex].actualPlayerSetting.selectedConnectorPlugin);

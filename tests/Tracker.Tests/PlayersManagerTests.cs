@@ -14,6 +14,7 @@ namespace Tracker.Tests
         private PlayersManager playersManager;
         // Device id of each player when the list last changed, null for a player without one.
         private Dictionary<int, string> devices = new Dictionary<int, string>();
+        private int playerCount;
 
         private void start(bool rememberDevices, string playerSettings = "")
         {
@@ -21,6 +22,7 @@ namespace Tracker.Tests
             playersManager = PlayersManager.getInstance();
             playersManager.onPlayerListChanged += (Dictionary<int, Player> playerList, int totalPlayerCount, int? scrollToPlayerIndex) =>
             {
+                playerCount = totalPlayerCount;
                 devices = playerList.ToDictionary((KeyValuePair<int, Player> entry) => entry.Key, (KeyValuePair<int, Player> entry) => entry.Value.deviceIsConnected ? entry.Value.actualUsedDeviceSettings.deviceId : null);
             };
         }
@@ -48,6 +50,7 @@ namespace Tracker.Tests
             TestEnvironment.writeDevices("StubTracker", "gunA", "gunB");
             TestEnvironment.waitFor(() => deviceOf(0) == "gunA" && deviceOf(1) == "gunB");
 
+            Assert.Equal(2, playerCount);
             Assert.Contains("StubTracker: updatePlayerInfoForDevice gunB playerIndex 1", TestEnvironment.printed());
             Assert.Contains("{\"deviceId\":\"gunB\"}", File.ReadAllText(TestEnvironment.baseDirectory + "settings.ini"));
             Assert.Equal("", savedPreferedDeviceId(1));
@@ -112,6 +115,15 @@ namespace Tracker.Tests
             playersManager.moveDeviceUpForPlayerIndex(1);
             Assert.Equal(new[] { "gunA", "gunB" }, new[] { deviceOf(0), deviceOf(1) });
             Assert.Equal(new[] { "gunA", "gunB" }, new[] { savedPreferedDeviceId(0), savedPreferedDeviceId(1) });
+
+            TestEnvironment.writeDevices("StubTracker", "gunB");
+            TestEnvironment.waitFor(() => deviceOf(0) == null);
+            Thread.Sleep(1100);
+            playersManager.moveDeviceDownForPlayerIndex(0);
+            Assert.Equal(new[] { "gunB", null }, new[] { deviceOf(0), deviceOf(1) });
+            Thread.Sleep(1100);
+            playersManager.moveDeviceUpForPlayerIndex(1);
+            Assert.Equal(new[] { null, "gunB" }, new[] { deviceOf(0), deviceOf(1) });
         }
 
         [Fact]

@@ -27,8 +27,9 @@ namespace SpecificComponents
         {
             if (instance == null)
             {
-                instance = new ConnectorPluginKonfigurator(IniSettings.getInstance(), ConnectorPluginDllLoader.create());
-                instance.collectPlugins();
+                ConnectorPluginKonfigurator newInstance = new ConnectorPluginKonfigurator(IniSettings.getInstance(), ConnectorPluginDllLoader.create());
+                newInstance.collectPlugins();
+                instance = newInstance;
             }
 
             return instance;
@@ -59,9 +60,7 @@ namespace SpecificComponents
                 localKnownPluginInfos.Add(connectorPluginKonfiguratorInfo);
             }
 
-            // At least one connector add-on is required; with none, the first getInstance call
-            // throws, and because instance is already assigned, later calls return it with an
-            // empty list.
+            // At least one connector add-on is required; with none, getInstance throws.
             if(localKnownPluginInfos.Count == 0)
             {
                 throw new Exception("ConnectorPluginKonfigurator: no connector plugins available");

@@ -26,10 +26,11 @@ namespace SpecificComponents
             {
                 // The status queue is created with 500 as its only argument; every queued enable
                 // or disable call goes through this one queue.
-                instance = new TrackerPluginKonfigurator(TrackerPluginSettings.create(), ProcessQueue.create(500));
-                // Discovery runs once, on first access, so add-ons copied into the folder
-                // afterwards are only seen if collectPlugins is called again.
-                instance.collectPlugins();
+                TrackerPluginKonfigurator newInstance = new TrackerPluginKonfigurator(TrackerPluginSettings.create(), ProcessQueue.create(500));
+                // Discovery runs once, on first successful access, so add-ons copied into the
+                // folder afterwards are only seen if collectPlugins is called again.
+                newInstance.collectPlugins();
+                instance = newInstance;
             }
 
             return instance;

@@ -11,7 +11,7 @@ namespace Tracker.Tests
     public class TrackerPluginTests
     {
         [Fact]
-        public void trackerPluginsAreFoundWithTheirInfoAndSavedState()
+        public void trackerPluginsAreFoundWithTheirInfoAndSavedStateAndABrokenOneIsAnError()
         {
             TestEnvironment.reset("[trackerPlugin]\ntrackerPluginSettings=[{\"identifier\":\"StubTrackerB\",\"enabled\":true}]\n");
 
@@ -22,6 +22,20 @@ namespace Tracker.Tests
             Assert.Equal(new[] { false, true }, plugins.Select((TrackingPluginKonfiguratorInfo info) => info.enabled));
             Assert.Equal(2, konfigurator.trackerInfoList.Count);
             Assert.Contains("StubTracker: updateAppInfo version ", TestEnvironment.printed());
+
+            TestEnvironment.reset("");
+            string brokenPluginPath = TestEnvironment.baseDirectory + "TrackerPlugins/Broken.ltplugin";
+            File.WriteAllText(brokenPluginPath, "not an assembly");
+            try
+            {
+                Assert.Throws<BadImageFormatException>(() => TrackerPluginKonfigurator.getInstance());
+                Assert.Throws<BadImageFormatException>(() => TrackerPluginKonfigurator.getInstance());
+            }
+            finally
+            {
+                File.Delete(brokenPluginPath);
+            }
+            Assert.Equal(2, TrackerPluginKonfigurator.getInstance().getTrackerPluginList().Count);
         }
 
         [Fact]

@@ -38,7 +38,7 @@ namespace SpecificComponents
             this.deviceIsConnected = true;
         }
 
-        public void diconnectDevice()
+        public void disconnectDevice()
         {
             this.actualUsedDeviceSettings = null;
             this.trackerPluginIdentifier = null;

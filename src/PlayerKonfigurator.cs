@@ -100,7 +100,7 @@ namespace SpecificComponents
         /// <summary>
         /// The highest saved player index + 1.
         /// </summary>
-        public int getKnwonPlayerCount()
+        public int getKnownPlayerCount()
         {
             int result = 0;
             foreach (int playerIndex in playerSettingList.Keys)

@@ -255,7 +255,7 @@ namespace SpecificComponents
                 return; //Device is not linked to any player
             }
             
-            playersList[playerIndex].diconnectDevice();
+            playersList[playerIndex].disconnectDevice();
 
             //Inform player list picture boxes about the change
             if (onPlayerListChanged != null)
@@ -374,7 +374,7 @@ namespace SpecificComponents
             }
             playerKonfigurator.setPlayerSettingByIndex(playerIndex, playerSetting);
 
-            //Save linked device to player in tracking plugin device – remembered for diconnect.
+            //Save linked device to player in tracking plugin device – remembered for disconnect.
             //When disconnected the tracking pluin does not know to which player it sends the device last
             //was connected
             TrackerPlugin plugin = TrackerPluginDLLInstancePool.getInstance(trackerPluginIdentifier);
@@ -386,7 +386,7 @@ namespace SpecificComponents
             // list shows all known players and not only the connected ones.
             if (playerKonfigurator.getPlayerRememberDevices())
             {
-                for (int knownPlayerIndex = 0; knownPlayerIndex < playerKonfigurator.getKnwonPlayerCount(); knownPlayerIndex++)
+                for (int knownPlayerIndex = 0; knownPlayerIndex < playerKonfigurator.getKnownPlayerCount(); knownPlayerIndex++)
                 {
                     if (playersList.ContainsKey(knownPlayerIndex) == false)
                     {
@@ -416,7 +416,7 @@ namespace SpecificComponents
             {
                 // We could have more players in config than in playersList
                 // We show all known player in config
-                for (int playerIndex = 0; playerIndex < playerKonfigurator.getKnwonPlayerCount(); playerIndex++)
+                for (int playerIndex = 0; playerIndex < playerKonfigurator.getKnownPlayerCount(); playerIndex++)
                 {
                     if (playersList.ContainsKey(playerIndex) == false)
                     {
@@ -480,7 +480,7 @@ namespace SpecificComponents
                 if (targetDeviceSetting == null)
                 {
                     //Is a device really connected to playerIndex + 1, if not disconnect the current player in list and delete his device id
-                    playersList[playerIndex].diconnectDevice();
+                    playersList[playerIndex].disconnectDevice();
                 }
                 else
                 {
@@ -498,7 +498,7 @@ namespace SpecificComponents
 
                 if (currentDeviceSetting == null)
                 {
-                    playersList[playerIndex + 1].diconnectDevice();
+                    playersList[playerIndex + 1].disconnectDevice();
                 }
                 else
                 {
@@ -556,7 +556,7 @@ namespace SpecificComponents
                 if (targetDeviceSetting == null)
                 {
                     //Is a device really connected to playerIndex - 1, if not disconnect the current player in list and delete his device id
-                    playersList[playerIndex].diconnectDevice();
+                    playersList[playerIndex].disconnectDevice();
                 }
                 else
                 {
@@ -574,7 +574,7 @@ namespace SpecificComponents
 
                 if (currentDeviceSetting == null)
                 {
-                    playersList[playerIndex - 1].diconnectDevice();
+                    playersList[playerIndex - 1].disconnectDevice();
                 }
                 else
                 {

@@ -25,12 +25,12 @@ namespace SpecificComponents
         public ConnectorPluginWrapper loadDll(string connectorPluginIdentifier)
         {
             string dllFilesPath = AppDomain.CurrentDomain.BaseDirectory;
-            string package = dllFilesPath + "ConnectorPlugins\\" + connectorPluginIdentifier + ".cplugin";
-            Assembly assembliesFile = Assembly.LoadFrom(package);
+            string pluginFilePath = dllFilesPath + "ConnectorPlugins\\" + connectorPluginIdentifier + ".cplugin";
+            Assembly pluginAssembly = Assembly.LoadFrom(pluginFilePath);
 
-            Type myType = assembliesFile.GetType(connectorPluginIdentifier + "." + connectorPluginIdentifier, true, true);
+            Type pluginType = pluginAssembly.GetType(connectorPluginIdentifier + "." + connectorPluginIdentifier, true, true);
             ConnectorPluginWrapper connectorPluginWrapper = new ConnectorPluginWrapper();
-            connectorPluginWrapper.connectorPlugin = (ConnectorPlugin)Activator.CreateInstance(myType);
+            connectorPluginWrapper.connectorPlugin = (ConnectorPlugin)Activator.CreateInstance(pluginType);
             return connectorPluginWrapper;
         }
     }

@@ -235,7 +235,7 @@ namespace SpecificComponents
         private const string pluginFileNameEnd = "ltplugin";
 
         private ClassLibraryPlugin.TrackerPlugin dllInstance;
-        private Type myType;
+        private Type pluginType;
 
         public string trackerPluginIdentifier;
 
@@ -277,15 +277,15 @@ namespace SpecificComponents
         private void loadDll(string trackerPluginIdentifier)
         {
             string dllFilesPath = AppDomain.CurrentDomain.BaseDirectory;
-            string package = dllFilesPath + "TrackerPlugins\\" + trackerPluginIdentifier + ".ltplugin";
-            Assembly assembliesFile = Assembly.LoadFrom(package);
+            string pluginFilePath = dllFilesPath + pluginPathName + "\\" + trackerPluginIdentifier + "." + pluginFileNameEnd;
+            Assembly pluginAssembly = Assembly.LoadFrom(pluginFilePath);
 
-            Type[] types = assembliesFile.GetTypes();
+            pluginAssembly.GetTypes();
             // The add-on type must be named "Identifier.Identifier", matched ignoring case; the
             // call throws if the type is missing, and the cast below throws if it is not a
             // TrackerPlugin.
-            myType = assembliesFile.GetType(trackerPluginIdentifier + "." + trackerPluginIdentifier, true, true);
-            dllInstance = (ClassLibraryPlugin.TrackerPlugin)Activator.CreateInstance(myType);
+            pluginType = pluginAssembly.GetType(trackerPluginIdentifier + "." + trackerPluginIdentifier, true, true);
+            dllInstance = (ClassLibraryPlugin.TrackerPlugin)Activator.CreateInstance(pluginType);
         }
     }
 }

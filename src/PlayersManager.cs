@@ -117,7 +117,7 @@ namespace SpecificComponents
         /// <summary>
         /// Replaces the connector plugin of a slot. The old plugin is deinitialized before the new
         /// one is loaded and initialized, so two plugins never run for the same slot. The slot must
-        /// already exist in playersList, otherwise line 100 throws.
+        /// already exist in playersList, otherwise reading its tracker plugin identifier throws.
         /// </summary>
         public void setConnectorPluginWrapperForPlayer(int playerIndex, string connectorPluginIdentifier)
         {
@@ -295,9 +295,7 @@ namespace SpecificComponents
             string trackerPluginIdentifier
         )
         {
-            int playerIndex = -1;
-
-            playerIndex = getPlayerIndexByDeviceId(deviceId);
+            int playerIndex = getPlayerIndexByDeviceId(deviceId);
             if (playerIndex != -1)
             {
                 playersList[playerIndex].applyDeviceToPlayer(deviceSetting, trackerPluginIdentifier);

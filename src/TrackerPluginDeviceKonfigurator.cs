@@ -83,9 +83,7 @@ namespace SpecificComponents
         /// </summary>
         public TrackerPluginDeviceSetting getDeviceSettingByPlayerDeviceId(string deviceId)
         {
-            TrackerPluginDeviceSetting result = null;
-            
-            result = deviceSettingList.Find((TrackerPluginDeviceSetting setting) => {
+            TrackerPluginDeviceSetting result = deviceSettingList.Find((TrackerPluginDeviceSetting setting) => {
                 return (setting.deviceId == deviceId);
             });
 

@@ -35,7 +35,7 @@ namespace SpecificComponents
         private List<string> connectedDevices = new List<string>();
         #endregion Properties
 
-        #region prototype
+        #region Constructor
         private TrackerPluginEventHandler(
                 TrackerPluginKonfigurator konfigurator,
                 TrackerPluginDeviceKonfigurator deviceKonfigurator
@@ -134,7 +134,7 @@ namespace SpecificComponents
                 }
             });
         }
-        #endregion prototype
+        #endregion Constructor
 
         #region Events
         /// <summary>
